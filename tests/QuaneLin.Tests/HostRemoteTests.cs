@@ -111,7 +111,10 @@ public class FileReceiverTests
         Assert.False(receiver.End().Ok);
         Assert.False(Directory.Exists(_folder) && Directory.EnumerateFileSystemEntries(_folder).Any());
     }
+}
 
+public class SecureAttentionTests
+{
     [Fact]
     public void SecureAttentionRefusesWithItsText()
     {
